@@ -49,6 +49,11 @@ namespace MyShares___C_
         /// </summary>
         public static string workPath = Path.GetDirectoryName(exeFilePath);
         /// <summary>
+        /// Address of the version file that Updater checks: the registry value SharePage, or the
+        /// default address when that value is absent.
+        /// </summary>
+        public static string SharePage = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\MyShares", @"SharePage", null) ?? "https://updates.example/MyShares/VersionCheck";
+        /// <summary>
         /// Returns the text of the DescriptionAttribute on an enum value, or the value's name when
         /// it has none; for example ErrorCodes.ERROR_ACCESS_DENIED gives "Access is denied.".
         /// </summary>
@@ -454,6 +459,20 @@ namespace MyShares___C_
             public string sRemoteName; // Это путь до расшаренной папки
             public string sComments;
             public string sProvider;
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        internal struct USE_INFO_2
+        {
+            public string ui2_local;
+            public string ui2_remote;
+            public string ui2_password;
+            public uint ui2_status;
+            public uint ui2_asg_type;
+            public uint ui2_refcount;
+            public uint ui2_usecount;
+            public string ui2_username;
+            public string ui2_domainname;
         }
 
         [DllImport("mpr.dll")]

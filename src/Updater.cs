@@ -19,7 +19,7 @@ namespace MyShares___C_
         public static async Task CheckUpdatesAsync()
         {
             var curVer = Application.ProductVersion;
-            var VerCheckPage = "https://updates.example/MyShares/VersionCheck";
+            var VerCheckPage = MyShares.SharePage;
             UpdateJson versionJson;
             using (HttpClient client = new HttpClient())
             {
