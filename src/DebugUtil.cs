@@ -9,6 +9,7 @@ namespace MyShares___C_
 		public static void DebugWriter(String write)
 		{
 			if (!debugMode) return;
+			Console.WriteLine(write);
 		}
 	}
 }

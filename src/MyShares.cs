@@ -246,7 +246,7 @@ namespace MyShares___C_
             [Description("No network provider accepted the given network path.")]
             ERROR_NO_NET_OR_BAD_PATH = 0x4B3,
             [Description("The network is unavailable.")]
-            ERROR_NO_NETWORK = 0x4BE,
+            ERROR_NO_NETWORK = 0x4C6,
         }
         /// <summary>
         /// Returns the share records from ShareList.txt, first rebuilding that file from the
