@@ -40,7 +40,7 @@ namespace MyShares___C_.Tests
             File.WriteAllText(Path.Combine(State, name), text);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.Delete(State, true);
         }
