@@ -54,11 +54,11 @@ namespace MyShares___C_
             [Description("The specified user name is not valid.")]
             ERROR_BAD_USERNAME = 0x089A,
             [Description("The referenced account is currently locked out and may not be logged on to.")]
-            ERROR_ACCOUNT_LOCKED_OUT = 0x077D,
+            ERROR_ACCOUNT_LOCKED_OUT = 0x0775,
             [Description("The router or provider is busy, possibly initializing. The caller should retry.")]
             ERROR_BUSY = 0x00AA,
             [Description("The attempt to make the connection was canceled by the user through a dialog box from one of the network resource providers, or by a called resource.")]
-            ERROR_CANCELLED = 0x04D7,
+            ERROR_CANCELLED = 0x04C7,
             [Description("The system is unable to open the user profile to process persistent connections")]
             ERROR_CANNOT_OPEN_PROFILE = 0x04B5,
             [Description("The local device name has a remembered connection to another network resource.")]

@@ -110,6 +110,7 @@ namespace MyShares___C_
 
                     Process procCmd = Process.Start(cmdDelete);
                     procCmd.WaitForExit(3000);
+                    procCmd.Dispose();
 
                     // Keeps the text before the first dot, so "srv.dom" gives "srv" and a name
                     // with no dot is kept whole.
@@ -118,6 +119,7 @@ namespace MyShares___C_
 
                     procCmd = Process.Start(cmdDelete);
                     procCmd.WaitForExit(3000);
+                    procCmd.Dispose();
                 }
 
                 foreach(string shareServer in shareServers)
@@ -153,6 +155,7 @@ namespace MyShares___C_
 
                     Process procCmd = Process.Start(cmdAdd);
                     procCmd.WaitForExit(3000);
+                    procCmd.Dispose();
                 }
 
                 // Each share whose letter is in use is disconnected first, with a short pause, and
@@ -250,19 +253,19 @@ namespace MyShares___C_
         }
         /// <summary>
         /// Returns the share records from ShareList.txt, first rebuilding that file from the
-        /// registry when it is missing or InstallChanged is 1. Records are produced by CsvHelper as
-        /// the caller enumerates, so parsing errors appear then rather than here.
+        /// registry when it is missing or InstallChanged is 1. Records are read in full and the file
+        /// is closed before they are returned, so parsing errors appear here.
         /// </summary>
         public static IEnumerable<ShareList> GetShareList()
         {
-            // InstallChanged counts as 0 when the value is absent.
-            int ic = (int)Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\MyShares", @"InstallChanged", 0);
+            // InstallChanged counts as 0 when the value or the key is absent.
+            int ic = (int)(Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\MyShares", @"InstallChanged", 0) ?? 0);
             bool shareListFile = File.Exists(workPath + "\\ShareList.txt");
 
             if (!shareListFile || ic == 1)
             {
                 // NEW INSTALL OR INSTALL CHANGED, NEW FILE CREATED FROM SETTINGS...
-                object valueObj = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\MyShares", @"ShareList", "");
+                object valueObj = Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\MyShares", @"ShareList", "") ?? "";
                 if (!string.IsNullOrEmpty(valueObj.ToString()))
                 {
                     // Entries are separated by semicolons and each becomes one CSV line under the
@@ -300,7 +303,8 @@ namespace MyShares___C_
 
                 csv.Context.RegisterClassMap<ShareListMap>();
 
-                IEnumerable<ShareList> shareList = csv.GetRecords<ShareList>();
+                IEnumerable<ShareList> shareList = csv.GetRecords<ShareList>().ToList();
+                csv.Dispose();
 
                 return shareList;
             }

@@ -70,8 +70,9 @@ namespace MyShares___C_
                             using (var s = client.GetStreamAsync(versionJson.Link))
                             {
                                 using (var fs = new FileStream(dlpath, FileMode.CreateNew))
+                                using (var rs = s.Result)
                                 {
-                                    s.Result.CopyTo(fs);
+                                    rs.CopyTo(fs);
                                 }
                                 dlsuccess = true;
                             }

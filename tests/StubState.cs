@@ -18,10 +18,6 @@ namespace MyShares___C_.Tests
 
         protected StubState()
         {
-            // GetShareList leaves ShareList.txt open for its lazy records; let an earlier test's
-            // reader go before the file is rebuilt.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             Directory.CreateDirectory(State);
             Environment.SetEnvironmentVariable("STUB_STATE", State);
             Registry.SetValue(Key, "ShareList", @"H,\\localhost\home\;P,\\files.example\proj");
