@@ -592,12 +592,12 @@ namespace MyShares___C_
 
             uint result = NetUseAdd(null, 2, ref useInfo, out errorCode);
 
-            if (result == 1326)
+            if (result == (uint)MyShares.ErrorCodes.ERROR_LOGON_FAILURE)
             {
                 return 1;
 
             }
-            else if (result == 1909)
+            else if (result == (uint)ErrorUtil.ErrorCodes.ERROR_ACCOUNT_LOCKED_OUT)
             {
                 return 2;
             }
