@@ -21,17 +21,17 @@ namespace MyShares___C_
             DnsFlushResolverCache();
         }
 
-        public static void FlushCache(string[] hostName)
+        public static void FlushCache(string[] hostNames)
         {
-            foreach (string hostname in hostName)
+            foreach (string hostname in hostNames)
             {
                 DnsFlushResolverCacheEntry(hostname);
             }
         }
 
-        public static void FlushCache(string[] hostName, bool StripDomain)
+        public static void FlushCache(string[] hostNames, bool StripDomain)
         {
-            foreach (string hostname in hostName)
+            foreach (string hostname in hostNames)
             {
 
                 string cleanHost = Regex.Match(hostname, @"(?<=^)(.*?)(?=([.]|$))", RegexOptions.IgnoreCase).Value;
@@ -41,18 +41,18 @@ namespace MyShares___C_
             }
         }
 
-        public static async Task FlushCacheAsync(String[] hostname)
+        public static async Task FlushCacheAsync(String[] hostNames)
         {
             await Task.Run(() =>
             {
-                foreach (string hostname_ in hostname)
+                foreach (string hostname in hostNames)
                 {
 
-                    string cleanHost = Regex.Match(hostname_, @"(?<=^)(.*?)(?=([.]|$))", RegexOptions.IgnoreCase).Value;
+                    string cleanHost = Regex.Match(hostname, @"(?<=^)(.*?)(?=([.]|$))", RegexOptions.IgnoreCase).Value;
 
                     try
                     {
-                        DnsFlushResolverCacheEntry(hostname_);
+                        DnsFlushResolverCacheEntry(hostname);
                     }
                     catch { }
 
@@ -62,7 +62,7 @@ namespace MyShares___C_
                     }
                     catch { }
 
-                    DebugUtil.DebugWriter("DNS clear: " + hostname_ + ", " + cleanHost);
+                    DebugUtil.DebugWriter("DNS clear: " + hostname + ", " + cleanHost);
 
                 }
 
